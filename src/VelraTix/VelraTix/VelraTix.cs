@@ -56,6 +56,7 @@ namespace VelraTix
             Thread.CurrentThread.Name = "UI";
 
             InitLogging();
+            InitWpfDebugTracing();
 
             RegisterConfigKeys();
 
