@@ -44,11 +44,11 @@ namespace ManagedInterfaces
     public class TabButtonSelectionModel
     {
         // every tab is shown
-        readonly HashSet<ETabButtonsSelection> ValidComponents = new HashSet<ETabButtonsSelection>((ETabButtonsSelection[])Enum.GetValues(typeof(ETabButtonsSelection)));
+        readonly HashSet<ETabButtonsSelection> _validComponents = new HashSet<ETabButtonsSelection>((ETabButtonsSelection[])Enum.GetValues(typeof(ETabButtonsSelection)));
 
         public bool isValidComponent(ETabButtonsSelection tab)
         {
-            return ValidComponents.Contains(tab);
+            return _validComponents.Contains(tab);
         }
     }
 }
