@@ -156,7 +156,7 @@ namespace TormeraConfig
 
 namespace ManagedConfig
 {
-    // a configuration that registers its keys once
+    // a configuration kept once; the stand-in registers no keys
     public class ComponentConfig<T> where T : new()
     {
         public static readonly T Instance = new T();
