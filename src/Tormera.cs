@@ -315,13 +315,14 @@ namespace VelraTix
         public override void WriteLine(string message)
         {
             logger.Debug(buffer + message);
-            System.Diagnostics.Trace.WriteLine(buffer + message);
+            if (!System.Diagnostics.Trace.Listeners.Contains(this))
+                System.Diagnostics.Trace.WriteLine(buffer + message);
             buffer = null;
         }
 
         public override void Write(string message)
         {
-            buffer = message;
+            buffer += message;
         }
     }
 

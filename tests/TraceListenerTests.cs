@@ -41,5 +41,30 @@ namespace VelraTix.Tests
             Assert.Equal(log4net.Core.Level.Debug, logged.Level);
             Assert.Equal("System.Windows.Data Warning: 4 : Cannot find source", logged.RenderedMessage);
         }
+
+        [Fact]
+        public void TraceLinesThroughRegisteredListenerAreOneDebugEvent()
+        {
+            MemoryAppender appender = new MemoryAppender();
+            BasicConfigurator.Configure(appender);
+
+            TraceListener[] listeners = Trace.Listeners.Cast<TraceListener>().ToArray();
+            Trace.Listeners.Clear();
+            Trace.Listeners.Add(new DebugTraceListener());
+            try
+            {
+                Trace.Write("System.Windows.Data ");
+                Trace.Write("Warning: 4 : ");
+                Trace.WriteLine("Cannot find source");
+            }
+            finally
+            {
+                Trace.Listeners.Clear();
+                Trace.Listeners.AddRange(listeners);
+            }
+
+            log4net.Core.LoggingEvent logged = appender.GetEvents().Single(e => e.LoggerName == "DebugTraceListener");
+            Assert.Equal("System.Windows.Data Warning: 4 : Cannot find source", logged.RenderedMessage);
+        }
     }
 }
