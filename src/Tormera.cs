@@ -65,7 +65,7 @@ namespace VelraTix
             return copy;
         }
         
-        void NotityListener_OnUpdateDownloaded(string componentName, string componentVersion)
+        void NotifyListener_OnUpdateDownloaded(string componentName, string componentVersion)
         {
             foreach (TormeraUpdaterListener listener in CopyListeners(_listeners))
             {
@@ -100,7 +100,7 @@ namespace VelraTix
                 string downloadedVersion = string.Empty;
                 if (_captureBackendUpdater.DownloadUpdate(ref downloadedVersion) || _captureBackendUpdater.CheckDownloadedUpdate(ref downloadedVersion))
                 {
-                    NotityListener_OnUpdateDownloaded(CaptureBackendUpdater.ComponentName, downloadedVersion);                    
+                    NotifyListener_OnUpdateDownloaded(CaptureBackendUpdater.ComponentName, downloadedVersion);                    
                 }
             }
             
@@ -228,7 +228,7 @@ namespace VelraTix
                 string downloaded_version = string.Empty;
                 if (_metaWebExUpdater.CheckDownloadedUpdate(ref downloaded_version))
                 {
-                    int  maxWaitRetries      = 10000;
+                    int  maxWaitMs           = 10000;
                     int  sleepingMs          = 1000; 
 
                     // wait for other tormera processes that are currently running
@@ -236,8 +236,8 @@ namespace VelraTix
                     {
                         Logger.Instance().WriteLog(LogLevels.Debug, "CaptureBackendUpdater::InstallUpdates() - another instance of Tormera is still running, it will retry in 1sec.");
                         System.Threading.Thread.Sleep(sleepingMs);
-                        maxWaitRetries -= sleepingMs;
-                        if (maxWaitRetries < 0)
+                        maxWaitMs -= sleepingMs;
+                        if (maxWaitMs < 0)
                             break;
                     }
 
